@@ -1,0 +1,3 @@
+namespace Schleifchenturnier.Wpf.Localization;
+
+public sealed record LanguageInfo(string CultureName, string NativeName, bool IsRightToLeft = false);
