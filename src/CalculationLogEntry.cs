@@ -1,5 +1,12 @@
 namespace Schleifchenturnier.Wpf;
 
+public enum CalculationLogLevel
+{
+    Information,
+    Success,
+    Warning
+}
+
 /// <summary>
 /// Ein fachlicher Eintrag im app-internen Programmprotokoll.
 /// Title/Message/Level bleiben fuer die UI stabil, die strukturierten Felder

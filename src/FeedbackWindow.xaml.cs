@@ -115,9 +115,18 @@ namespace Schleifchenturnier.Wpf
             CancelButton.IsEnabled = false;
             SendStatusText.Text = LocalizationService.Translate("Das Feedback wird an Payload Airlock übertragen ...");
 
-            FeedbackSendResult result = await PayloadAirlockFeedbackService.SendAsync(CurrentRequest);
+            // SendAsync reports every failure by throwing FeedbackSendException.
+            string? errorMessage = null;
+            try
+            {
+                await PayloadAirlockFeedbackService.SendAsync(CurrentRequest);
+            }
+            catch (FeedbackSendException exception)
+            {
+                errorMessage = exception.Message;
+            }
 
-            if (result.Success)
+            if (errorMessage is null)
             {
                 // Setting DialogResult on a window shown with ShowDialog already closes it; Close
                 // follows for the success path.
@@ -130,7 +139,7 @@ namespace Schleifchenturnier.Wpf
             // re-enabled.
             _isSending = false;
             CancelButton.IsEnabled = true;
-            SendStatusText.Text = result.ErrorMessage;
+            SendStatusText.Text = errorMessage;
             UpdateValidation();
         }
 

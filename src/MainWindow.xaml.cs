@@ -1001,7 +1001,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             Runde = 0
         };
 
-        var editWindow = new TournamentEditWindow(tournament, TournamentEditMode.Create)
+        var editWindow = new TournamentEditWindow(tournament, TournamentEditMode.CreateNewTournament)
         {
             Owner = this
         };
@@ -3304,6 +3304,32 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var columnIndex = dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column);
 
         return presenter.ItemContainerGenerator.ContainerFromIndex(columnIndex) as WpfDataGridCell;
+    }
+
+    /// <summary>
+    /// Returns the first descendant of type T in the visual tree, searched depth first, or null.
+    /// </summary>
+    private static T? FindVisualChild<T>(DependencyObject parent)
+        where T : DependencyObject
+    {
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+        {
+            var child = VisualTreeHelper.GetChild(parent, i);
+
+            if (child is T match)
+            {
+                return match;
+            }
+
+            var descendant = FindVisualChild<T>(child);
+
+            if (descendant != null)
+            {
+                return descendant;
+            }
+        }
+
+        return null;
     }
 
     private void ScoreTextBox_GotKeyboardFocus(

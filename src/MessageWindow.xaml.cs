@@ -2,6 +2,31 @@ using System.Windows;
 
 namespace Schleifchenturnier.Wpf;
 
+public enum AppMessageType
+{
+    Information,
+    Warning,
+    Error,
+    Question
+}
+
+public enum AppMessageButtons
+{
+    Ok,
+    YesNo
+}
+
+/// <summary>
+/// None is the default and means the dialog was closed without an answer.
+/// </summary>
+public enum AppMessageResult
+{
+    None,
+    Ok,
+    Yes,
+    No
+}
+
 public partial class MessageWindow : Window
 {
     /// <summary>

@@ -1,6 +1,16 @@
 namespace Schleifchenturnier.Wpf;
 
 /// <summary>
+/// Wertungsarten der Rangliste.
+/// </summary>
+public enum RankingType
+{
+    Overall,
+    Youth,
+    Adults
+}
+
+/// <summary>
 /// Anzeigedaten für eine Wertungsart.
 /// </summary>
 public sealed class RankingTypeOption

@@ -9,6 +9,12 @@ using System.Windows.Input;
 
 namespace Schleifchenturnier.Wpf
 {
+    public enum TournamentEditMode
+    {
+        CreateNewTournament,
+        Edit
+    }
+
     /// <summary>
     /// Interaction logic for TournamentEditWindow.xaml
     /// </summary>

@@ -1,5 +1,26 @@
 namespace Schleifchenturnier;
 
+/// <summary>
+/// Saved tournaments store the number, so the order must not change.
+/// </summary>
+public enum Geschlecht
+{
+    Unbekannt,
+    Weiblich,
+    Maennlich
+}
+
+/// <summary>
+/// Saved tournaments store the number, so the order must not change.
+/// </summary>
+public enum Paarungsmodus
+{
+    ErwachseneJugendliche,
+    GemischteDoppel,
+    FreiePaarung,
+    Vereinsgemischt
+}
+
 public sealed class PaarungsmodusOption
 {
     public PaarungsmodusOption(Paarungsmodus value, string name)

@@ -8,9 +8,9 @@ namespace Schleifchenturnier.Wpf.Services
 {
     internal enum FeedbackKind
     {
-        Fehler,
-        Verbesserung,
-        Sonstiges,
+        BugReport,
+        FeatureRequest,
+        GeneralFeedback,
     }
 
     /// <summary>
