@@ -993,9 +993,7 @@ namespace Schleifchenturnier
                 nr++;
             }
 
-            // The file name uses Runde + 1, while the round written out is the one at index Runde
-            // - 1.
-            File.WriteAllText($"Schleifchenturnier-Runde-{turnier.Runde + 1}.csv", builder.ToString());
+            File.WriteAllText($"Schleifchenturnier-Runde-{turnier.Runde}.csv", builder.ToString());
         }
 
         public static void TurnierHtml(Turnier turnier)
