@@ -554,9 +554,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     public string PairingModeText =>
         LocalizationService.Translate(
-            Tournament?.Paarungsmodus == Paarungsmodus.GemischteDoppel
-                ? "Gemischte Doppel"
-                : "Erwachsene und Jugendliche");
+            Tournament?.Paarungsmodus switch
+            {
+                Paarungsmodus.GemischteDoppel => "Gemischte Doppel",
+                Paarungsmodus.FreiePaarung => "Freie Paarungen",
+                Paarungsmodus.Vereinsgemischt => "Gemischte Doppel (Verein)",
+                _ => "Erwachsene und Jugendliche"
+            });
 
 
     public string Team1ScoreHeader =>
@@ -2617,12 +2621,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             return;
         }
 
-        // The current round is printed under the tournament's Runde counter, not under the
-        // selected open round's position.
-        var document = CreateRoundDocument((Tournament.Runde, round));
+        var document = CreateRoundDocument((CurrentRoundNumber, round));
 
         ShowPrintPreview(
-            LocalizationService.Format("Druckvorschau – Runde {0}", Tournament.Runde),
+            LocalizationService.Format("Druckvorschau – Runde {0}", CurrentRoundNumber),
             document);
     }
 
@@ -2635,11 +2637,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             return;
         }
 
-        var document = CreateRoundDocument((Tournament.Runde, round));
+        var document = CreateRoundDocument((CurrentRoundNumber, round));
 
         PrintDocument(
             document,
-            LocalizationService.Format("Schleifchenturnier – Runde {0}", Tournament.Runde));
+            LocalizationService.Format("Schleifchenturnier – Runde {0}", CurrentRoundNumber));
     }
 
     private void PreviewSelectedRound()
