@@ -24,7 +24,7 @@ namespace Schleifchenturnier.Wpf.Services
 
         private static readonly HttpClient HttpClient = new()
         {
-            BaseAddress = new Uri(BaseUrl, UriKind.Absolute),
+            BaseAddress = new Uri(Environment.GetEnvironmentVariable("SCHLEIFCHENTURNIER_FEEDBACK_URL") ?? BaseUrl, UriKind.Absolute),
             Timeout = TimeSpan.FromSeconds(15)
         };
 
