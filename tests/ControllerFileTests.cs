@@ -92,9 +92,9 @@ public sealed class ControllerFileTests : IDisposable
         string html = File.ReadAllText("Schleifchenturnier-Rangliste.html");
         Assert.Contains("<td>Vorname3*</td>", html);
         Assert.Contains("<td>Anna B.</td>", html);
-        Assert.Contains("<strong>Vorname5</strong>,&nbsp;", html);
-        Assert.Single(html.Split("<tr>"), row => row.Contains("<td>Vorname4</td>"));
-        Assert.DoesNotContain("<strong>Vorname5</strong>,&nbsp;Vorname5,", html);
+        string zeile = Assert.Single(html.Split("<tr>"), row => row.Contains("<td>Vorname4</td>"));
+        Assert.Contains("<td><strong>Vorname5</strong>,&nbsp;", zeile);
+        Assert.Single(zeile.Split("Vorname5").Skip(1));
     }
 
     [Fact]

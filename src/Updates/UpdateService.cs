@@ -107,7 +107,7 @@ public static class UpdateService
                 if (percent != lastPercent)
                 {
                     lastPercent = percent;
-                    progress?.Report(percent);
+                    progress.Report(percent);
                 }
             }
         }
