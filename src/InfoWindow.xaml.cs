@@ -55,10 +55,12 @@ namespace Schleifchenturnier.Wpf
 
         private void DonateButton_Click(object sender, RoutedEventArgs e)
         {
-            // A blank value or one starting with "HIER_" counts as not configured, and an info
-            // message appears instead of a browser.
+            // A blank value, one starting with "HIER_" or one still holding the shipped
+            // "YOUR_BUTTON_ID" placeholder counts as not configured, and an info message appears
+            // instead of a browser.
             if (string.IsNullOrWhiteSpace(DonationUrl) ||
-                DonationUrl.StartsWith("HIER_", System.StringComparison.OrdinalIgnoreCase))
+                DonationUrl.StartsWith("HIER_", System.StringComparison.OrdinalIgnoreCase) ||
+                DonationUrl.Contains("YOUR_BUTTON_ID", System.StringComparison.OrdinalIgnoreCase))
             {
                 MessageWindow.ShowInfo(
                     this,

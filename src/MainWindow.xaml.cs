@@ -661,6 +661,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
             // Rankings are recalculated after loading instead of trusting the stored values.
             Controller.RecalculateRanking(Tournament);
+            RefreshViews();
 
             AddRecentTournamentFile(filePath);
 
@@ -932,8 +933,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         try
         {
             // The backup is copied before the file is overwritten. Its name carries a timestamp to
-            // the second, for example "Turnier-Backup-20240101-120000.json", and File.Copy never
-            // overwrites an existing backup.
+            // the second, for example "Turnier-Backup-20240101-120000.json". A backup of the same
+            // second is kept and not overwritten.
             CreateBackup(filePath);
 
             var json = JsonSerializer.Serialize(Tournament, _jsonOptions);
@@ -976,7 +977,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             directory,
             backupFileName);
 
-        File.Copy(filePath, backupPath, overwrite: false);
+        if (!File.Exists(backupPath))
+        {
+            File.Copy(filePath, backupPath, overwrite: false);
+        }
     }
 
     private void CreateTournament()
@@ -1839,6 +1843,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
         if (newPartnerNumber <= 0)
         {
+            player.FesterPartner = 0;
             return;
         }
 
@@ -1983,7 +1988,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 return;
             }
 
-            var round = GetCurrentRound();
+            var round = result.Runde;
 
             if (round?.Spiele == null || round.Spiele.Count == 0)
             {

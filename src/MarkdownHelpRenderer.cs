@@ -53,9 +53,9 @@ public static class MarkdownHelpRenderer
             var line = lines[index];
             var trimmed = line.TrimEnd();
 
-            // Tables are checked before code fences, so a line with a pipe followed by a separator
-            // row becomes a table even inside an open fence.
-            if (trimmed.Contains("|") && index + 1 < lines.Length && IsTableSeparator(lines[index + 1]))
+            // Tables are checked before code fences, but never inside an open fence, where a pipe
+            // line stays code.
+            if (!inCode && trimmed.Contains("|") && index + 1 < lines.Length && IsTableSeparator(lines[index + 1]))
             {
                 FinishList(document, ref currentList);
                 var headers = ParseTableRow(trimmed);

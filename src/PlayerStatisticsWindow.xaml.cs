@@ -56,6 +56,7 @@ public partial class PlayerStatisticsWindow : Window
         BuildStatistics(tournament, player);
         BuildOpenGames(tournament, player);
         BuildPartner(tournament, player);
+        BuildGegner(tournament, player);
 
         DataContext = this;
     }
@@ -385,6 +386,38 @@ public partial class PlayerStatisticsWindow : Window
             Partner.Add(new PlayerGameStatistic
             {
                 Partner = gamePartner.Name,
+                Status = "Abgeschlossen"
+            });
+        }
+    }
+
+    /// <summary>
+    /// Baut die Gegnerübersicht auf.
+    /// </summary>
+    /// <param name="tournament">Das aktuelle Turnier.</param>
+    /// <param name="selectedPlayer">Der Spieler.</param>
+    private void BuildGegner(Turnier tournament, Spieler selectedPlayer)
+    {
+        Gegner.Clear();
+
+        // Same rules as BuildPartner, over the player's opponent list.
+        if (selectedPlayer.Gegner == null)
+        {
+            return;
+        }
+
+        foreach (int gegnerNummer in selectedPlayer.Gegner)
+        {
+            Spieler? gegner = tournament.Spieler.FirstOrDefault(item => item.Nummer == gegnerNummer);
+
+            if (gegner == null)
+            {
+                continue;
+            }
+
+            Gegner.Add(new PlayerGameStatistic
+            {
+                Gegner = gegner.Name,
                 Status = "Abgeschlossen"
             });
         }

@@ -85,6 +85,9 @@ public sealed class ControllerFileTests : IDisposable
     [Fact]
     public void TurnierHtml_ListsPlayersWithBlockMarkAndFixedPartnerFirst()
     {
+        Controller.TurnierHtml(_turnier);
+        Assert.Contains("<td>Vorname3*</td>", File.ReadAllText("Schleifchenturnier-Rangliste.html"));
+
         BookedRound();
 
         Controller.TurnierHtml(_turnier);

@@ -18,7 +18,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void SpielerKurzname_ShortensTheLastNameOnlyAsFarAsNeeded()
+    public void SpielerNames_ShortenTheLastNameOnlyAsFarAsNeeded()
     {
         var turnier = new Turnier
         {
@@ -28,9 +28,13 @@ public class RuleTests
                 new Spieler { Nummer = 2, Vorname = "anna ", Nachname = "Berg" },
                 new Spieler { Nummer = 3, Vorname = "Max", Nachname = "Muster" },
                 new Spieler { Nummer = 4, Vorname = "", Nachname = "Ohnevorname" },
-                new Spieler { Nummer = 5, Vorname = "Anna", Nachname = "Bauer" }
+                new Spieler { Nummer = 5, Vorname = "Anna", Nachname = "Bauer" },
+                new Spieler { Nummer = 6, Vorname = "Anna" }
             }
         };
+
+        Assert.Equal("Anna B.", turnier.SpielerName(1));
+        Assert.Equal("Anna", turnier.SpielerName(6));
 
         Assert.Equal("anna Be.", turnier.SpielerKurzname(2));
         Assert.Equal("Anna Bauer.", turnier.SpielerKurzname(1));

@@ -389,12 +389,19 @@ public static class LocalizationService
         var originals = OriginalValues.GetOrCreateValue(value);
         if (value is Window window)
         {
-            // The title is captured only the first time, so later passes translate from the source
-            // text and not from an earlier translation.
-            originals.Title ??= SourceText(window.Title);
+            // The title is resolved like other texts: a bound title or one that code changed since
+            // the first pass is translated from its current value, otherwise from the first
+            // captured title.
+            var isTitleBound = BindingOperations.IsDataBound(window, Window.TitleProperty);
+            var title = ResolveSource(window.Title, originals.Title, isTitleBound);
+            if (!isTitleBound)
+            {
+                originals.Title ??= title;
+            }
+
             // SetCurrentValue changes the shown value without removing bindings or local values
             // set in XAML.
-            window.SetCurrentValue(Window.TitleProperty, Translate(originals.Title));
+            window.SetCurrentValue(Window.TitleProperty, Translate(title));
             window.Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
             window.FlowDirection = CurrentLanguage.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
         }
@@ -541,7 +548,8 @@ public static class LocalizationService
     /// <summary>
     /// The handler is attached only once per object. When code later changes the text, the object
     /// is localized again. The _isApplying check stops this method's own SetCurrentValue calls from
-    /// starting another pass.
+    /// starting another pass. The descriptor holds the object strongly, so the handler is removed
+    /// when the element unloads, for example when its window closes, and added again when it loads.
     /// </summary>
     private static void ObserveText(DependencyObject owner, DependencyProperty property)
     {
@@ -553,13 +561,35 @@ public static class LocalizationService
 
         originals.IsTextObserved = true;
         var descriptor = DependencyPropertyDescriptor.FromProperty(property, owner.GetType());
-        descriptor?.AddValueChanged(owner, (_, _) =>
+        if (descriptor is null)
+        {
+            return;
+        }
+
+        EventHandler changed = (_, _) =>
         {
             if (!_isApplying)
             {
                 ApplySingle(owner);
             }
-        });
+        };
+        RoutedEventHandler attach = (_, _) =>
+        {
+            descriptor.RemoveValueChanged(owner, changed);
+            descriptor.AddValueChanged(owner, changed);
+        };
+        RoutedEventHandler detach = (_, _) => descriptor.RemoveValueChanged(owner, changed);
+        descriptor.AddValueChanged(owner, changed);
+        if (owner is FrameworkElement element)
+        {
+            element.Loaded += attach;
+            element.Unloaded += detach;
+        }
+        else if (owner is FrameworkContentElement contentElement)
+        {
+            contentElement.Loaded += attach;
+            contentElement.Unloaded += detach;
+        }
     }
 
     private static bool TryTranslateTemplate(string source, out string translation)

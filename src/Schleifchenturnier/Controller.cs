@@ -1033,7 +1033,7 @@ namespace Schleifchenturnier
             builder.AppendLine("<th>Partner</th>");
             builder.AppendLine("</tr>");
             builder.AppendLine("</thead>");
-            Runde runde = turnier.Runden[turnier.Runde - 1];
+            Runde? runde = turnier.Runden.ElementAtOrDefault(turnier.Runde - 1);
             int nr = 1;
             builder.AppendLine("<tbody>");
             foreach (Spieler spieler in turnier.Spieler!)
@@ -1266,7 +1266,8 @@ namespace Schleifchenturnier
                         Kandidaten = arbeitsKandidaten.Count,
                         NeueSpiele = neueSpiele,
                         GesamtSpiele = spiele.Count,
-                        StrictMode = strictMode
+                        StrictMode = strictMode,
+                        AllowMehrfachGegner = allowMehrfachGegner
                     });
             }
             else
@@ -1286,7 +1287,8 @@ namespace Schleifchenturnier
                         Kandidaten = arbeitsKandidaten.Count,
                         NeueSpiele = 0,
                         GesamtSpiele = spiele.Count,
-                        StrictMode = strictMode
+                        StrictMode = strictMode,
+                        AllowMehrfachGegner = allowMehrfachGegner
                     });
             }
         }

@@ -380,8 +380,8 @@ public class Turnier
     }
 
     /// <summary>
-    /// Adds the first letter of the last name only when another player shares the exact first name.
-    /// An empty last name then makes the index access throw.
+    /// Adds the first letter of the last name only when another player shares the exact first name
+    /// and the last name is not empty.
     /// </summary>
     public string SpielerName(int nummer)
     {
@@ -391,7 +391,7 @@ public class Turnier
             {
                 foreach (Spieler _spieler in Spieler)
                 {
-                    if (_spieler.Nummer != nummer && _spieler.Vorname == spieler.Vorname)
+                    if (_spieler.Nummer != nummer && _spieler.Vorname == spieler.Vorname && !string.IsNullOrEmpty(spieler.Nachname))
                     {
                         return string.Format("{0} {1}.", spieler.Vorname, spieler.Nachname[0]);
 
