@@ -615,10 +615,6 @@ public class Turnier
                         spiele.Add(spiel);
 
                         ApplyGameToPlayers(spieler, partner, spieler2, partner2);
-
-                        // Besides the symmetric opponent links from ApplyGameToPlayers, this adds
-                        // one more entry, so partner2 lists partner1 twice.
-                        rankedPlayers[h].AddGegner(rankedPlayers[k].Nummer);
                     }
                 }
             }
