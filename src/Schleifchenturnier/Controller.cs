@@ -1341,30 +1341,30 @@ namespace Schleifchenturnier
         private static void ApplyGameResult(Turnier turnier, Spiel spiel)
         {
             Spieler? spieler1 = turnier.FindeSpieler(spiel.Spieler1);
-            Spieler? spieler2 = turnier.FindeSpieler(spiel.Partner1);
-            Spieler? spieler3 = turnier.FindeSpieler(spiel.Spieler2);
-            Spieler? spieler4 = turnier.FindeSpieler(spiel.Partner2);
+            Spieler? partner1 = turnier.FindeSpieler(spiel.Partner1);
+            Spieler? spieler2 = turnier.FindeSpieler(spiel.Spieler2);
+            Spieler? partner2 = turnier.FindeSpieler(spiel.Partner2);
 
-            if (spieler1 == null || spieler2 == null || spieler3 == null || spieler4 == null)
+            if (spieler1 == null || partner1 == null || spieler2 == null || partner2 == null)
             {
                 throw new InvalidOperationException(
                     "Mindestens ein Spieler des Spiels wurde nicht gefunden.");
             }
 
             spieler1.Ergebnisse++;
+            partner1.Ergebnisse++;
             spieler2.Ergebnisse++;
-            spieler3.Ergebnisse++;
-            spieler4.Ergebnisse++;
+            partner2.Ergebnisse++;
 
             if (spiel.Punkte1 > spiel.Punkte2)
             {
                 spieler1.Punkte++;
-                spieler2.Punkte++;
+                partner1.Punkte++;
             }
             else if (spiel.Punkte2 > spiel.Punkte1)
             {
-                spieler3.Punkte++;
-                spieler4.Punkte++;
+                spieler2.Punkte++;
+                partner2.Punkte++;
             }
         }
 

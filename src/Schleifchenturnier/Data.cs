@@ -211,12 +211,12 @@ public class Spieler
             return;
         }
 
-        var e = new List<int>(Partner)
+        var partnerListe = new List<int>(Partner)
         {
             nummer
         };
 
-        Partner = e.ToArray();
+        Partner = partnerListe.ToArray();
     }
     [System.Text.Json.Serialization.JsonIgnore]
     public string FesterPartnerName
@@ -551,22 +551,19 @@ public class Turnier
             throw new ArgumentNullException(nameof(spielerAuswahl));
         }
 
-        // Despite its name, this is the number of courts, which caps the number of games, not
-        // players.
-        var playerCount = Spielfelder;
         var rankedPlayers = spielerAuswahl
             .Where(spieler => spieler != null)
             .OrderBy(spieler => spieler.Spiele)
             .ThenBy(spieler => spieler.Position)
             .ToList();
 
-        for (var i = 0; i < rankedPlayers.Count && spiele.Count < playerCount; i++)
+        for (var i = 0; i < rankedPlayers.Count && spiele.Count < Spielfelder; i++)
         {
             Spieler spieler = rankedPlayers[i];
 
             // The inner loops stop at k > 0 and h > 0, so index 0 (the player with the fewest
             // games) is never chosen as partner or partner2, only as spieler or spieler2.
-            for (var k = rankedPlayers.Count - 1; k > 0 && spiele.Count < playerCount; k--)
+            for (var k = rankedPlayers.Count - 1; k > 0 && spiele.Count < Spielfelder; k--)
             {
                 Spieler partner = rankedPlayers[k];
 
@@ -575,11 +572,11 @@ public class Turnier
                     continue;
                 }
 
-                for (var g = 0; g < rankedPlayers.Count && spiele.Count < playerCount; g++)
+                for (var g = 0; g < rankedPlayers.Count && spiele.Count < Spielfelder; g++)
                 {
                     Spieler spieler2 = rankedPlayers[g];
 
-                    for (var h = rankedPlayers.Count - 1; h > 0 && spiele.Count < playerCount; h--)
+                    for (var h = rankedPlayers.Count - 1; h > 0 && spiele.Count < Spielfelder; h--)
                     {
                         Spieler partner2 = rankedPlayers[h];
 
